@@ -83,11 +83,10 @@ public class MainMenu : MonoBehaviour
     {
         float startVolume = loopMusic.volume;
 
-        // The lerp factor is raw time, so volume reaches zero after one second regardless of the
-        // duration argument, and the loop keeps running until eight seconds have passed.
-        for (float t = 0; t < 8f; t += Time.deltaTime)
+        // The volume falls from its start to zero over duration seconds.
+        for (float t = 0; t < duration; t += Time.deltaTime)
         {
-            loopMusic.volume = Mathf.Lerp(startVolume, 0f, t);
+            loopMusic.volume = Mathf.Lerp(startVolume, 0f, t / duration);
             yield return null;
         }
 
