@@ -27,10 +27,9 @@ public class MainMenu : MonoBehaviour
         // Delays are the clip lengths in seconds, read when each Invoke is scheduled.
         Invoke(nameof(ChangeClip), (float)vid.clip.length);
 
-        // The clip is switched immediately here, so the following Invoke reads afterPlay's length.
-        vid.clip = afterPlay;
+        // The scene loads when afterPlay, started by ChangeClip, ends.
         vid.Play();
-        Invoke(nameof(ChangeScene), (float)vid.clip.length);
+        Invoke(nameof(ChangeScene), (float)(vid.clip.length + afterPlay.length));
     }
 
     void ChangeClip()

@@ -65,7 +65,7 @@ public class PlayerControl : MonoBehaviour
             }
         }
         
-        if (_agent.remainingDistance == 0)
+        if (!_agent.pathPending && _agent.remainingDistance == 0)
         {
             animator.SetBool("IsMoving", false);
         }
@@ -78,8 +78,6 @@ public class PlayerControl : MonoBehaviour
             randomSound.clip = knifeStab;
             randomSound.volume = 0.2f;
             randomSound.Play();
-            // Volume is restored in the same frame as Play, so it is 1 while the clip is heard.
-            randomSound.volume = 1f;
         }
 
         if (Time.time - castTimeStamp >= chargeTime)
@@ -100,6 +98,7 @@ public class PlayerControl : MonoBehaviour
     void UseConfetti()
     {
         randomSound.clip = confettiSound;
+        randomSound.volume = 1f;
         randomSound.Play();
         ChooseNewPerk();
         canCast = false;
@@ -130,9 +129,9 @@ public class PlayerControl : MonoBehaviour
 
     public void UpdateSpeed(float amount)
     {
+        // Adds the change in terror since the last call, so speed tracks the terror level;
+        // e.g. terror 0.005 then 0.01 adds 0.01 in total.
+        _agent.speed += amount - terrorLevel;
         terrorLevel = amount;
-        // Adds the whole terror level again on every change, so speed grows by the cumulative sum;
-        // e.g. terror 0.005 then 0.01 adds 0.015 in total.
-        _agent.speed += amount;
     }
 }

@@ -15,12 +15,14 @@ namespace UnityEngine.AI
         public float speed = 3.5f;
         public float stoppingDistance;
         public Vector3 destination { get; private set; }
+        /// <summary>True from SetDestination to the agent's next Update; a standing agent reads 0 left till then.</summary>
+        public bool pathPending { get; private set; }
         public float remainingDistance => hasPath ? Vector3.Distance(transform.position, destination) : 0f;
 
         public bool SetDestination(Vector3 target)
         {
             destination = target;
-            hasPath = true;
+            pathPending = true;
             return true;
         }
 
@@ -33,12 +35,16 @@ namespace UnityEngine.AI
 
         void Update()
         {
+            hasPath |= pathPending;
+            pathPending = false;
             float left = remainingDistance;
             float step = speed * Time.deltaTime;
             if (left > 0f)
             {
                 transform.position = left <= step ? destination : transform.position + (destination - transform.position) * (step / left);
             }
+
+            hasPath = remainingDistance > 0f;
         }
     }
 

@@ -90,13 +90,16 @@ public class JobTests
         Wait(0.6f);
         Assert.False(play.activeSelf);
         Assert.Equal(0f, play.GetComponent<CanvasGroup>().alpha);
-        Assert.Equal("Intro", menu.GetComponent<VideoPlayer>().clip.name);
         Wait(1.4f);
         Assert.InRange(music.volume, 0.45f, 0.55f);
         Wait(2.7f);
         Assert.Equal(0f, music.volume);
+        Assert.Equal("MenuLoop", menu.GetComponent<VideoPlayer>().clip.name);
+        Wait(3.5f);
+        Assert.Equal("Intro", menu.GetComponent<VideoPlayer>().clip.name);
+        Wait(4.7f);
         Assert.Equal(0, SceneManager.GetActiveScene().buildIndex);
-        Wait(0.4f);
+        Wait(0.2f);
         Assert.Equal(1, SceneManager.GetActiveScene().buildIndex);
     }
 
@@ -232,6 +235,8 @@ public class JobTests
         float start = Frenzy;
         Wait(1f);
         Assert.InRange(start - Frenzy, 0.0085f, 0.0086f);
+        Hit();
+        Assert.Equal(5.01f, Player.GetComponent<NavMeshAgent>().speed, 4);
     }
 
     [Fact]
