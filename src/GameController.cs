@@ -105,9 +105,9 @@ public sealed class GameController : MonoBehaviour
             // entries.
             int index = Random.Range(0, 2);
             
-            var ctz = Instantiate(citizenPrefab[index].gameObject).GetComponent<CitizenControl>();
-            ctz.SpawnCitizen(mapSize, this, index == 1);
-            spawnedCitizens.Add(ctz);
+            var citizen = Instantiate(citizenPrefab[index].gameObject).GetComponent<CitizenControl>();
+            citizen.SpawnCitizen(mapSize, this, index == 1);
+            spawnedCitizens.Add(citizen);
         }
     }
 
@@ -115,9 +115,9 @@ public sealed class GameController : MonoBehaviour
     {
         int index = Random.Range(0, 2);
             
-        var ctz = Instantiate(citizenPrefab[index].gameObject).GetComponent<CitizenControl>();
-        ctz.SpawnCitizen(mapSize, this, index == 1);
-        spawnedCitizens.Add(ctz);
+        var citizen = Instantiate(citizenPrefab[index].gameObject).GetComponent<CitizenControl>();
+        citizen.SpawnCitizen(mapSize, this, index == 1);
+        spawnedCitizens.Add(citizen);
     }
     
     private void DespawnCitizens()
